@@ -15,7 +15,8 @@ namespace InstallUtil {
 			List<string> options = new List<string>();
 			List<string> assemblies = new List<string>();
 			foreach(string arg in args) {
-				if(!arg.StartsWith("/") && !arg.StartsWith("-")) assemblies.Add(arg);
+				// On Linux an assembly's full path starts with / as an option does.
+				if(File.Exists(arg) || !arg.StartsWith("/") && !arg.StartsWith("-")) assemblies.Add(arg);
 				else if(arg.Substring(1) == "u" || arg.Substring(1) == "uninstall") uninstall = true;
 				else options.Add(arg.Substring(1));
 			}
