@@ -345,12 +345,13 @@ namespace DevExpress.XtraEditors.Installers {
 				// failure while logging is ignored so that logging can never break setup.
 				if (Context != null && Context.IsParameterTrue("LogtoConsole"))
 				{
-					Context.LogMessage(
-						string.Format("{0}\t{1}\t{2}",
+					string line = string.Format("{0}\t{1}\t{2}",
 						DateTime.Now.ToString("yyyy.MM.dd HH.mm.ss"),
 						this.GetType().Name,
-						message)
-						);
+						message);
+					Context.LogMessage(line);
+					GetLogWriter().WriteLine(line);
+					GetLogWriter().Flush();
 				}
 			}
 			catch {}
@@ -408,10 +409,9 @@ namespace DevExpress.XtraEditors.Installers {
 			LogEntry();
 			isRollback = true;
 			base.Rollback(savedState);
-			// Rollback runs the same path as uninstall (InternalUninstall), so Rollback(cfg, ...)
-			// is never reached from here. The isRollback flag is the only way subclasses can tell
-			// the two apart.
-			InternalUninstall(savedState);
+			// InternalRollback calls Rollback(cfg, ...) for each configuration; the isRollback flag
+			// also tells subclasses that this is a rollback.
+			InternalRollback(savedState);
 			LogExit();
 		}
 

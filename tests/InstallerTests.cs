@@ -82,6 +82,37 @@ namespace XtraEditorsSetup.Tests {
 		}
 
 		[Fact]
+		public void RollbackRemovesWhatInstallWrote() {
+			string folder = RegisterVisualStudio();
+			XtraReportsInstaller installer = CreateInstaller();
+			Hashtable state = new Hashtable();
+			installer.Install(state);
+			Assert.NotEmpty(Written(folder));
+
+			installer.Rollback(state);
+			Assert.Empty(Written(folder));
+		}
+
+		// The log writer is static and opened once a process, so this is the one test that logs.
+		[Fact]
+		public void LogtoConsoleWritesTheSetupLog() {
+			RegisterVisualStudio();
+			string setupFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+			CreateInstaller("SetupFolder=" + setupFolder).Install(new Hashtable());
+			Assert.Empty(Directory.GetFileSystemEntries(setupFolder));
+
+			CreateInstaller("SetupFolder=" + setupFolder, "LogtoConsole=true").Install(new Hashtable());
+			string log;
+			using(FileStream stream = new FileStream(Path.Combine(setupFolder, "XtraEditorsSetup.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			using(StreamReader reader = new StreamReader(stream)) {
+				log = reader.ReadToEnd();
+			}
+			string rule = new string('=', 80) + Environment.NewLine;
+			Assert.Contains(rule + typeof(XtraReportsInstaller).Assembly.GetName().Version + Environment.NewLine + rule, log);
+			Assert.Contains("\tregistrationLine=AddXtraFormWizVB.vsz| |", log);
+		}
+
+		[Fact]
 		public void InstallWithoutVisualStudio80WritesNothing() {
 			string folder = RegisterVisualStudio();
 			Registry.ClassesRoot.DeleteSubKeyTree("VisualStudio.DTE.8.0");
