@@ -36,7 +36,7 @@ namespace XtraEditorsSetup.Tests {
 
 		// Everything written into the stand-in's ItemTemplatesDir and WizardsTemplatesDir folders.
 		static string[] Written(string folder) {
-			return new[] { @"CSharp/ItemTemplates", @"CSharp/Wizards", @"VB/ItemTemplates", @"VB/Wizards" }
+			return new[] { "CSharp/ItemTemplates", "CSharp/Wizards", "VB/ItemTemplates", "VB/Wizards" }
 				.SelectMany(dir => Directory.GetFileSystemEntries(Path.Combine(folder, dir), "*", SearchOption.AllDirectories))
 				.ToArray();
 		}
