@@ -39,9 +39,10 @@ namespace DevExpress.XtraEditors.Installers {
 		}
         public bool IsInstalled {
             get {
-                // The key is opened only to test that it exists and is never closed.
-                RegistryKey rkDTE = Registry.ClassesRoot.OpenSubKey( DTEProgID );
-                return (rkDTE != null);
+                // The key is opened only to test that it exists.
+                using(RegistryKey rkDTE = Registry.ClassesRoot.OpenSubKey( DTEProgID )) {
+                    return (rkDTE != null);
+                }
             }
         }
 		public string AddinsRegistryKey {
@@ -501,49 +502,51 @@ namespace DevExpress.XtraEditors.Installers {
 		}
 		private string TemplatesPath {
 			get {
-				RegistryKey rkPKey = Registry.LocalMachine.OpenSubKey(ProjectRegistryKey);
-				if (rkPKey != null) {
-					object itemDir = rkPKey.GetValue("ItemTemplatesDir");
-					if(itemDir == null) return string.Empty;
-					// The trailing backslash lets callers append a file name directly. An empty
-					// result means the project type is not installed, and callers skip their work.
-					return (string)itemDir + "\\";
+				using(RegistryKey rkPKey = Registry.LocalMachine.OpenSubKey(ProjectRegistryKey)) {
+					if (rkPKey != null) {
+						object itemDir = rkPKey.GetValue("ItemTemplatesDir");
+						if(itemDir == null) return string.Empty;
+						// The trailing backslash lets callers append a file name directly. An empty
+						// result means the project type is not installed, and callers skip their work.
+						return (string)itemDir + "\\";
+					}
 				}
 				return string.Empty;
 			}
 		}
 		protected string WizardsTemplatesDir {
 			get {
-				RegistryKey rkPKey = Registry.LocalMachine.OpenSubKey(ProjectRegistryKey);
-				if (rkPKey == null) {
-					// Throws instead of returning empty when the project's registry key is
-					// missing. Callers such as DeleteWizardFiles rely on the try/catch around
-					// them.
-					throw new Exception("No Visual Studio " + currentCfg.VersionString + " installed");
-				}
+				using(RegistryKey rkPKey = Registry.LocalMachine.OpenSubKey(ProjectRegistryKey)) {
+					if (rkPKey == null) {
+						// Throws instead of returning empty when the project's registry key is
+						// missing. Callers such as DeleteWizardFiles rely on the try/catch around
+						// them.
+						throw new Exception("No Visual Studio " + currentCfg.VersionString + " installed");
+					}
                                 
-				// Falls back to the folder next to ProjectTemplatesDir, with "VCWizards" appended.
-				// For example, "X\Projects" becomes "X\VCWizards\".
-				string wizDir = (string)rkPKey.GetValue("WizardsTemplatesDir");
-				if (wizDir == null || wizDir == string.Empty) {
-					wizDir = (string)rkPKey.GetValue("ProjectTemplatesDir");
-					if (wizDir != null && wizDir != string.Empty) {
-						int lastSlashPos = wizDir.LastIndexOf('\\');
-						// A ProjectTemplatesDir that contains no backslash cannot be turned into a
-						// sibling folder, so it is treated as if VS were not installed.
-						if (lastSlashPos >= 0) {
-							wizDir = wizDir.Substring(0, lastSlashPos + 1) + 
-							   "VCWizards";
-						} else {
-							throw new Exception("No Visual Studio " + currentCfg.VersionString + " installed");
+					// Falls back to the folder next to ProjectTemplatesDir, with "VCWizards" appended.
+					// For example, "X\Projects" becomes "X\VCWizards\".
+					string wizDir = (string)rkPKey.GetValue("WizardsTemplatesDir");
+					if (wizDir == null || wizDir == string.Empty) {
+						wizDir = (string)rkPKey.GetValue("ProjectTemplatesDir");
+						if (wizDir != null && wizDir != string.Empty) {
+							int lastSlashPos = wizDir.LastIndexOf('\\');
+							// A ProjectTemplatesDir that contains no backslash cannot be turned into a
+							// sibling folder, so it is treated as if VS were not installed.
+							if (lastSlashPos >= 0) {
+								wizDir = wizDir.Substring(0, lastSlashPos + 1) + 
+								   "VCWizards";
+							} else {
+								throw new Exception("No Visual Studio " + currentCfg.VersionString + " installed");
+							}
 						}
 					}
+					if (wizDir == null || wizDir == string.Empty) {
+						return string.Empty;
+					}
+					wizDir += '\\';
+					return wizDir;
 				}
-				if (wizDir == null || wizDir == string.Empty) {
-					return string.Empty;
-				}
-				wizDir += '\\';
-				return wizDir;
 			}
 		}
 		#endregion
@@ -844,11 +847,12 @@ namespace DevExpress.XtraEditors.Installers {
 		}
 
 		string GetHKLMDefaultKeyValue(string keyName) {
-			RegistryKey rk = Registry.LocalMachine.OpenSubKey(keyName);
-			if (rk == null) return null;
-			// Reads the key's default value. This returns null if either the key or the value is
-			// missing.
-			return rk.GetValue(string.Empty) as string;
+			using(RegistryKey rk = Registry.LocalMachine.OpenSubKey(keyName)) {
+				if (rk == null) return null;
+				// Reads the key's default value. This returns null if either the key or the value is
+				// missing.
+				return rk.GetValue(string.Empty) as string;
+			}
 		}
 
 		string GetPublicAssembliesFolder(VisualStudioConfiguration cfg) {
