@@ -463,15 +463,15 @@ namespace DevExpress.XtraEditors.Installers {
 
 		#region GetWizardRegistrationLine
 		string GetWizardRegistrationLine(VsdirInfo vsdirInfo) {
-			int logParentDirsForAssemblies = 0;
+			int parentDirsCount = 0;
 			// Each backslash-separated segment of the relative path needs one "..\" to climb back
 			// up to the templates folder. For example, "A\B" gives "..\..\"; an empty path gives
 			// zero, because Split would still return one element.
 			if (vsdirInfo.VsdirRelativePath.Length > 0) {
-				logParentDirsForAssemblies = vsdirInfo.VsdirRelativePath.Split('\\').Length;
+				parentDirsCount = vsdirInfo.VsdirRelativePath.Split('\\').Length;
 			}
 			string relupPath = string.Empty;
-			for(int i = 0; i < logParentDirsForAssemblies; i ++) {
+			for(int i = 0; i < parentDirsCount; i ++) {
 				relupPath += @"..\";
 			}
 
@@ -667,13 +667,13 @@ namespace DevExpress.XtraEditors.Installers {
 			if(IsProjectInstalled) {
 				WriteConfigFile();
 				foreach (VsdirInfo vsdirInfo in vsdirInfos) {
-					string vsdivDir = TemplatesPath + vsdirInfo.VsdirRelativePath;
+					string vsdirDir = TemplatesPath + vsdirInfo.VsdirRelativePath;
 					// The .vsdir folder is created only when the templates root already exists, so
 					// a stale ItemTemplatesDir is never created from nothing.
-					if (!Directory.Exists(vsdivDir) && Directory.Exists(TemplatesPath)) {
-						Directory.CreateDirectory(vsdivDir);
+					if (!Directory.Exists(vsdirDir) && Directory.Exists(TemplatesPath)) {
+						Directory.CreateDirectory(vsdirDir);
 					}
-					AddRegistrationLine(vsdivDir + @"\" + localProjectTemplateFileName, GetWizardRegistrationLine(vsdirInfo));
+					AddRegistrationLine(vsdirDir + @"\" + localProjectTemplateFileName, GetWizardRegistrationLine(vsdirInfo));
 				}
 			}
 			LogExit();
