@@ -763,8 +763,7 @@ namespace DevExpress.XtraEditors.Installers {
 			byte[] bytes = LoadResource(resource);
 			// Decoding as ASCII replaces any non-ASCII byte with '?', so the text resources must
 			// stay pure ASCII. SaveResourceAsFileBin keeps the bytes exactly.
-			string BytesAsString = new string(Encoding.ASCII.GetChars(bytes));
-			SaveStringToFile(BytesAsString, fileName);
+			SaveStringToFile(new string(Encoding.ASCII.GetChars(bytes)), fileName);
 		}
 
 		public static void SaveResourceAsFileBin(string resource, string fileName)
@@ -856,12 +855,10 @@ namespace DevExpress.XtraEditors.Installers {
 		}
 
 		string GetPublicAssembliesFolder(VisualStudioConfiguration cfg) {
-			string keyName = cfg.AssemblyFoldersVersionedRegistryKey + @"\PublicAssemblies";
-			return GetHKLMDefaultKeyValue(keyName);
+			return GetHKLMDefaultKeyValue(cfg.AssemblyFoldersVersionedRegistryKey + @"\PublicAssemblies");
 		}
 		string GetDXAsmFolder(VisualStudioConfiguration cfg) {
-			string keyName = cfg.AssemblyFoldersRegistryKey;
-			return GetHKLMDefaultKeyValue(keyName);
+			return GetHKLMDefaultKeyValue(cfg.AssemblyFoldersRegistryKey);
 		}
 
 		#region overrides
