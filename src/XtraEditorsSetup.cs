@@ -163,7 +163,7 @@ namespace DevExpress.XtraEditors.Installers {
 					formDefaultFileName, 
 					"cs",
 					new string[] {
-									 "NewXtraForm"
+									 formTemplateFileNameCS
 								 },
 					"defaultXtraFormCs.js"
 					));
@@ -183,7 +183,7 @@ namespace DevExpress.XtraEditors.Installers {
 					formDefaultFileName, 
 					"vb",
 					new string[] {
-									 "NewXtraForm"
+									 formTemplateFileNameVB
 								 },
 					"defaultXtraFormVb.js"
 					));
@@ -203,7 +203,7 @@ namespace DevExpress.XtraEditors.Installers {
 					controlDefaultFileName, 
 					"cs",
 					new string[] {
-									 "NewXtraUserControl"
+									 controlTemplateFileNameCS
 								 },
 					"defaultXtraUserControlCs.js"
 					));
@@ -223,7 +223,7 @@ namespace DevExpress.XtraEditors.Installers {
 					controlDefaultFileName, 
 					"vb",
 					new string[] {
-									 "NewXtraUserControl"
+									 controlTemplateFileNameVB
 								 },
 					"defaultXtraUserControlVb.js"
 					));				
